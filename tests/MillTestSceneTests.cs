@@ -43,7 +43,7 @@ namespace IllOmen.Tests
             Assert.Null(Find("Millstone Lower").GetComponent<Collider>());
 
             var villager = Find("Villager (private test only)");
-            var bounds = BoundsOf(villager);
+            var bounds = villager.gameObject.GetComponentsInChildren<Renderer>().Single().bounds;
             Assert.Equal(1.65f, bounds.size.y, 3);
             Assert.Equal(0, bounds.min.y, 3);
             Assert.NotNull(villager.GetComponent<Animator>().runtimeAnimatorController);

@@ -46,10 +46,6 @@ namespace IllOmen.Tests
 
         public static Transform Find(string name) => All.First(t => t.name == name);
 
-        /// <summary>The world box of a character, whose placeholder has one body box.</summary>
-        public static Bounds BoundsOf(Transform character) =>
-            character.gameObject.GetComponentsInChildren<Renderer>().Single().bounds;
-
         public static void Near(Vector3 expected, Vector3 actual) =>
             Assert.True((expected - actual).magnitude < 0.001f, $"{expected} != {actual}");
 
