@@ -60,8 +60,7 @@ namespace IllOmen.Example
         {
             Input.ResetInputAxes();
             foreach (var (name, value) in axes) Input.SetAxis(name, value);
-            var behaviours = SceneManager.GetActiveScene().GetRootGameObjects()
-                .SelectMany(root => root.GetComponentsInChildren<MonoBehaviour>()).ToList();
+            var behaviours = InScene<MonoBehaviour>().ToList();
             Send(behaviours, "Awake");
             Send(behaviours, "Start");
             Time.time = 0;
@@ -73,6 +72,10 @@ namespace IllOmen.Example
                 afterFrame(frame);
             }
         }
+
+        /// <summary>Every component of this type in the open scene.</summary>
+        public static IEnumerable<T> InScene<T>() => SceneManager.GetActiveScene()
+            .GetRootGameObjects().SelectMany(root => root.GetComponentsInChildren<T>());
 
         static void Send(IEnumerable<MonoBehaviour> behaviours, string message)
         {
@@ -86,8 +89,7 @@ namespace IllOmen.Example
         static void PrintFrame(int frame)
         {
             var camera = Camera.main.transform;
-            var lights = SceneManager.GetActiveScene().GetRootGameObjects()
-                .SelectMany(root => root.GetComponentsInChildren<Light>())
+            var lights = InScene<Light>()
                 .Select(light => $"{light.gameObject.name} {light.intensity:F3}");
             Console.WriteLine($"frame {frame}: camera at {camera.position} turned " +
                               $"{camera.rotation.eulerAngles}; {string.Join(", ", lights)}");

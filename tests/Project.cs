@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using IllOmen.Example;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // Each test changes the current folder and the console, so none runs beside another.
@@ -41,8 +41,7 @@ namespace IllOmen.Tests
 
         public string Log => log.ToString();
 
-        public static IEnumerable<Transform> All => SceneManager.GetActiveScene()
-            .GetRootGameObjects().SelectMany(root => root.GetComponentsInChildren<Transform>());
+        public static IEnumerable<Transform> All => Editor.InScene<Transform>();
 
         public static Transform Find(string name) => All.First(t => t.name == name);
 
