@@ -94,6 +94,12 @@ namespace IllOmen.EditorTools
             MaterialCache.Clear();
             kit = AssetDatabase.LoadAssetAtPath<GameObject>(KitPath);
             baseMaterial = AssetDatabase.LoadAssetAtPath<Material>(BaseMaterialPath);
+            if (kit == null || baseMaterial == null)
+            {
+                Debug.LogError($"[IllOmen] Missing asset. Kit found: {kit != null}, " +
+                               $"base material found: {baseMaterial != null}");
+                return;
+            }
             Directory.CreateDirectory($"{GeneratedFolder}/Materials");
             Directory.CreateDirectory(Path.GetDirectoryName(LineupScenePath));
             AssetDatabase.Refresh();
