@@ -121,14 +121,14 @@ namespace IllOmen.EditorTools
                 Place("Wall A Plain", new Vector3(-5 + i * 2, 0, 3), 0,
                     stage, "Wood-Dark", "Wood-Mid", "Wood-Pale");
 
-            const string IonUe = "Assets/ThirdParty/Models/VillagerMen/";
-            const string IonFbx = IonUe + "adultman__/FBX_mixamo/AdultMan___.fbx";
+            const string VillagerMenFolder = "Assets/ThirdParty/Models/VillagerMen/";
+            const string IonFbx = VillagerMenFolder + "adultman__/FBX_mixamo/AdultMan___.fbx";
             const string IonDirty = "Assets/IllOmen/Textures/Characters/" +
                                     "Ion_Dirty.png";
             const string IonClean = "Assets/IllOmen/Textures/Characters/" +
                                     "Ion_Clean.png";
-            const string YoungFbx = IonUe + "youngman__/FBX_Mixamo/YoungMan___.fbx";
-            const string YoungTex = IonUe + "youngman__/textures/Texture_LOWRES.jpg";
+            const string YoungFbx = VillagerMenFolder + "youngman__/FBX_Mixamo/YoungMan___.fbx";
+            const string YoungTex = VillagerMenFolder + "youngman__/textures/Texture_LOWRES.jpg";
             // Characters stand 1.5 m apart from x = -5.25 to 3.75; the float after x is the target
             // height in metres.
             PlaceCharacter(IonFbx, IonDirty, "Ion Night 1", -3.75f, 1.76f,
@@ -162,12 +162,12 @@ namespace IllOmen.EditorTools
                     new Vector3(-3, 0.8f, -1.2f), new Vector3(3, 0.8f, -1.2f) })
             {
                 var lamp = new GameObject("Stage Light") { transform = { position = spot } };
-                var block = lamp.AddComponent<Light>();
-                block.type = LightType.Point;
-                block.color = new Color(1f, 0.9f, 0.78f);
-                block.range = 10;
-                block.intensity = 8;
-                block.shadows = LightShadows.None;
+                var light = lamp.AddComponent<Light>();
+                light.type = LightType.Point;
+                light.color = new Color(1f, 0.9f, 0.78f);
+                light.range = 10;
+                light.intensity = 8;
+                light.shadows = LightShadows.None;
             }
             BuildCamera();
             // Camera.main finds the camera only because BuildCamera tags it "MainCamera".
@@ -195,34 +195,34 @@ namespace IllOmen.EditorTools
                                $"{prefab != null}, texture: {tex != null}");
                 return;
             }
-            var villager = (GameObject)PrefabUtility.InstantiatePrefab(prefab);
-            villager.name = name;
+            var character = (GameObject)PrefabUtility.InstantiatePrefab(prefab);
+            character.name = name;
             var material = GetMaterial(tex, name);
             foreach (var property in new[] { "_BaseColor", "_Color", "_TintColor" })
                 if (material.HasProperty(property)) material.SetColor(property, tint);
             EditorUtility.SetDirty(material);
-            foreach (var renderer in villager.GetComponentsInChildren<Renderer>())
+            foreach (var renderer in character.GetComponentsInChildren<Renderer>())
                 renderer.sharedMaterials = Enumerable.Repeat(material,
                     renderer.sharedMaterials.Length).ToArray();
 
-            var bounds = GetBounds(villager);
+            var bounds = GetBounds(character);
             // Skips scaling when the model is under 0.01 tall, to avoid a huge scale factor. For
             // example a model 180 units tall with height 1.76 is scaled by 1.76 / 180 ≈ 0.0098.
             if (bounds.size.y > 0.01f)
-                villager.transform.localScale *= height / bounds.size.y;
+                character.transform.localScale *= height / bounds.size.y;
             // Measured again because the offsets below must use the scaled bounds.
-            bounds = GetBounds(villager);
+            bounds = GetBounds(character);
             // Moves the bounds centre to (x, z = 0.8) and the lowest point onto y = 0.
-            villager.transform.position += new Vector3(
+            character.transform.position += new Vector3(
                 x - bounds.center.x, -bounds.min.y, 0.8f - bounds.center.z);
             // Face the camera.
-            villager.transform.Rotate(0, 180, 0);
+            character.transform.Rotate(0, 180, 0);
             // A single & evaluates both calls, so the right arm is still lowered when the left
             // bones are missing.
-            var lowered = LowerArm(villager, "UpperArm.L", "LowerArm.L") &
-                          LowerArm(villager, "UpperArm.R", "LowerArm.R");
+            var lowered = LowerArm(character, "UpperArm.L", "LowerArm.L") &
+                          LowerArm(character, "UpperArm.R", "LowerArm.R");
             // Only the villager model gets the idle animation.
-            if (modelPath == VillagerPath) AttachIdle(villager);
+            if (modelPath == VillagerPath) AttachIdle(character);
             Debug.Log($"[IllOmen] Character {name}: size {bounds.size}, " +
                       $"arms lowered: {lowered}");
 
