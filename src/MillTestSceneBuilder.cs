@@ -463,13 +463,12 @@ namespace IllOmen.EditorTools
                     rotation = Quaternion.Euler(4f, 0, 0)
                 }
             };
-            var cam = camera.AddComponent<UnityEngine.Camera>();
+            var cam = camera.AddComponent<Camera>();
             cam.clearFlags = CameraClearFlags.SolidColor;
             cam.backgroundColor = Color.black;
             cam.fieldOfView = 60;
             cam.nearClipPlane = 0.05f;
-            var data = cam.GetUniversalAdditionalCameraData();
-            data.renderPostProcessing = true;
+            cam.GetUniversalAdditionalCameraData().renderPostProcessing = true;
             camera.AddComponent<AudioListener>();
             camera.AddComponent<LookAround>();
         }
@@ -641,18 +640,17 @@ namespace IllOmen.EditorTools
             {
                 material = new Material(baseMaterial) { name = name };
             }
-            var properties = material;
-            if (existing != null) properties.CopyPropertiesFromMaterial(baseMaterial);
-            properties.SetTexture("_MainTex", texture);
-            if (properties.HasProperty("_BaseMap"))
-                properties.SetTexture("_BaseMap", texture);
-            MakeOpaque(properties);
-            properties.SetFloat("_VertexPrecision", 64f);
-            properties.SetFloat("_AffineWrapStrength", 0.25f);
-            properties.SetFloat("_UseColorQuantization", 0f);
+            if (existing != null) material.CopyPropertiesFromMaterial(baseMaterial);
+            material.SetTexture("_MainTex", texture);
+            if (material.HasProperty("_BaseMap"))
+                material.SetTexture("_BaseMap", texture);
+            MakeOpaque(material);
+            material.SetFloat("_VertexPrecision", 64f);
+            material.SetFloat("_AffineWrapStrength", 0.25f);
+            material.SetFloat("_UseColorQuantization", 0f);
             // CreateAsset only for a new material; an existing asset only needs to be marked
             // dirty.
-            if (existing == null) AssetDatabase.CreateAsset(properties, path);
+            if (existing == null) AssetDatabase.CreateAsset(material, path);
             EditorUtility.SetDirty(material);
             MaterialCache[name] = material;
             return material;
