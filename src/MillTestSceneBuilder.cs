@@ -599,8 +599,7 @@ namespace IllOmen.EditorTools
             material.SetFloat("_AlphaClip", 0);
             material.SetFloat("_AlphaToMask", 0);
             material.SetOverrideTag("RenderType", "Opaque");
-            // 2000 is the Geometry render queue.
-            material.renderQueue = 2000;
+            material.renderQueue = (int)RenderQueue.Geometry;
         }
 
         static Bounds GetBounds(GameObject target)

@@ -8,6 +8,8 @@ namespace UnityEngine.Rendering
 {
     public enum AmbientMode { Flat }
 
+    public enum RenderQueue { Geometry = 2000 }
+
     public class VolumeProfile : ScriptableObject
     {
         public List<VolumeComponent> components = new();
