@@ -290,7 +290,7 @@ namespace UnityEngine
             CopyPropertiesFromMaterial(source);
         }
 
-        public int renderQueue { get; set; } = 2000;
+        public int renderQueue { get; set; } = (int)RenderQueue.Geometry;
 
         public bool HasProperty(string property) => properties.ContainsKey(property);
         public void SetColor(string property, Color value) => properties[property] = value;
